@@ -71,11 +71,11 @@ namespace KNmTraslBD
 
         /// <summary>
         /// Stores both values so InicializaServer can build the same endpoint again later. The
-        /// previous channel is overwritten without being closed.
+        /// previous channel is aborted before it is replaced, so it does not keep its connection.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-           
+            if (com != null) ((IClientChannel)com).Abort();
             g_valueA = valueA;
             g_valueB = valueB;
             com = new ServiceWrapper<IKNmTraslWCF>(valueA, valueB).Channel;
