@@ -44,7 +44,7 @@ namespace KNmTraslBD
         /// log in again after a reconnect.
         /// </summary>
         object g_data_in, g_data_out;
-        string g_Txterror, g_valueA, g_valueB;
+        string g_Txterror, g_host, g_port;
 
         /// <summary>
         /// User-facing text appended to transport and timeout errors. The caller sees the exception
@@ -63,21 +63,23 @@ namespace KNmTraslBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // The order matters: the new channel must exist before ProgramLogin runs, because
             // ProgramLogin calls through the channel.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) throw new COMException(g_Txterror);
         }
 
         /// <summary>
-        /// Stores both values so InicializaServer can build the same endpoint again later. The
-        /// previous channel is aborted before it is replaced, so it does not keep its connection.
+        /// valueA is the application server's host and valueB its port; their names belong to the
+        /// COM contract. Stores both values so InicializaServer can build the same endpoint again
+        /// later. The previous channel is aborted before it is replaced, so it does not keep its
+        /// connection.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             if (com != null) ((IClientChannel)com).Abort();
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             com = new ServiceWrapper<IKNmTraslWCF>(valueA, valueB).Channel;
         }
 
