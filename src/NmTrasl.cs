@@ -503,8 +503,7 @@ namespace KNmTraslBD
             {
                 object[] objData = ((Object[])(pDataIN));
 
-                int result = com.GenerarRMT(objData);
-                return result;
+                return com.GenerarRMT(objData);
                
             }
             catch (FaultException serviceException)
@@ -604,7 +603,7 @@ namespace KNmTraslBD
                 object[] pDataIN = (object[])pDataIn;
                 object[] pDataOUT;
                 int result = com.Procesar(pDataIN, out pDataOUT, out pStError);
-                pDataOut = (object)pDataOUT;
+                pDataOut = pDataOUT;
                 return result;
             }
             catch (FaultException serviceException)
